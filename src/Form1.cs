@@ -364,7 +364,7 @@ namespace Sudoku
       {
         for (int j = 0; j < 3; j++)
         {
-          if (i == x && j == y)
+          if ((x / 3) * 3 + i == x && (y / 3) * 3 + j == y)
           {
             continue;
           }
