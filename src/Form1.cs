@@ -396,6 +396,75 @@ namespace Sudoku
       return false;
     }
 
+    /// <summary>
+    /// Fills valdisp for every empty cell: valdisp[x, y, v] is 1 where v is Compatibile there, and
+    /// valdisp[x, y, 0] counts those v.
+    /// </summary>
+    private void CalcolaDisp()
+    {
+      for (int x = 0; x < 9; x++)
+      {
+        for (int y = 0; y < 9; y++)
+        {
+          if (val[x, y] != 0) continue;
+          valdisp[x, y, 0] = 0;
+          for (int v = 1; v < 10; v++)
+          {
+            valdisp[x, y, v] = Compatibile(v, x, y) ? 1 : 0;
+            valdisp[x, y, 0] += valdisp[x, y, v];
+          }
+        }
+      }
+    }
+
+    /// <summary>
+    /// Backtracking on the empty cell with the fewest candidates. Deeper calls leave valdisp of a
+    /// filled cell alone, so this cell's candidates still hold after each failed branch.
+    /// </summary>
+    private bool SolveSudokuDisp()
+    {
+      int x, y;
+
+      CalcolaDisp();
+      if (!CercaVuotaDisp(out x, out y)) return true;
+      for (int i = 1; i < 10; i++)
+      {
+        if (valdisp[x, y, i] == 1)
+        {
+          ScriviPasso(i, x, y);
+          if (SolveSudokuDisp()) return true;
+          ScriviPasso(0, x, y);
+        }
+      }
+      return false;
+    }
+
+    private void ScriviPasso(int v, int x, int y)
+    {
+      val[x, y] = v;
+      if (!checkBox1.Checked) return;
+      WriteCell(v, x, y, Color.Black);
+      Thread.Sleep(50);
+    }
+
+    private void SolveSudokuDispStart()
+    {
+      for (int x = 0; x < 9; x++)
+      {
+        for (int y = 0; y < 9; y++)
+        {
+          if (val[x, y] != 0 && !Compatibile(val[x, y], x, y))
+          {
+            label1.Text = "No solution";
+            return;
+          }
+        }
+      }
+      bool risolto = SolveSudokuDisp();
+      RefreshVals();
+      label1.Text = risolto ? "Solved" : "No solution";
+    }
+
     private void button1_Click(object sender, System.EventArgs e)
     {
       // Each click starts a new thread. oThread keeps only the newest one.
