@@ -160,7 +160,8 @@ namespace Sudoku
           return true;
         case Keys.Right: SelectCell(actx + 1, acty);
           return true;
-        case Keys.Space: WriteCell(0, actx, acty, Color.Blue);
+        case Keys.Space: if (oThread != null && oThread.IsAlive) return true;
+          WriteCell(0, actx, acty, Color.Blue);
           val[actx, acty] = valorig[actx, acty] = 0;
           return true;
       }
@@ -272,9 +273,10 @@ namespace Sudoku
       }
       else
       {
-        // Only digits and space edit the grid. A typed '0' stores 0, which is drawn as an empty
-        // cell.
+        // Only digits and space edit the grid, and not while a solve runs. A typed '0' stores 0,
+        // which is drawn as an empty cell.
         if (!Char.IsNumber(e.KeyChar) && e.KeyChar != ' ') return;
+        if (oThread != null && oThread.IsAlive) return;
 
         if (actx != -1 && acty != -1)
         {
@@ -467,7 +469,8 @@ namespace Sudoku
 
     private void button1_Click(object sender, System.EventArgs e)
     {
-      // Each click starts a new thread. oThread keeps only the newest one.
+      // A click while a solve runs is ignored, so oThread is the only thread filling the grid.
+      if (oThread != null && oThread.IsAlive) return;
       oThread = new Thread(new ThreadStart(SolveSudokuDispStart));
       oThread.Start();
       RefreshVals();

@@ -175,7 +175,7 @@ namespace Sudoku.Tests
     }
 
     [Fact]
-    public void ClosingEndsTheSolverThread()
+    public void WhileSolvingKeysChangeNothingAndClosingEndsTheSolverThread()
     {
       using (var f = new Utente())
       {
@@ -184,6 +184,15 @@ namespace Sudoku.Tests
         var thread = f.Leggi<Thread>("oThread");
         Thread.Sleep(200);
         Assert.True(thread.IsAlive);
+
+        // The solver has put 1 in (0, 0) by now. Enter starts no second thread; a digit and Space
+        // leave the grid to the solver.
+        f.Scrivi('\r');
+        Assert.Same(thread, f.Leggi<Thread>("oThread"));
+        f.Metti(0, 0, 2);
+        Assert.Equal(0, f.Leggi<int[,]>("valorig")[0, 0]);
+        f.Tasto(Keys.Space);
+        Assert.Equal(1, f.Leggi<int[,]>("val")[0, 0]);
 
         f.Close();
         Assert.True(thread.Join(10000));
