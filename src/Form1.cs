@@ -479,9 +479,10 @@ namespace Sudoku
     private void Form1_Resize(object sender, System.EventArgs e)
     {
       // Cell size is the smaller of the width less a 20-pixel margin and the height less that
-      // margin and 100 pixels for the controls below, split into 9. For the designer's 456x430
-      // client area that is min(436, 310) / 9 = 34.
+      // margin and 100 pixels for the controls below, split into 9, and at least 1, as a click
+      // divides by it. For the designer's 456x430 client area that is min(436, 310) / 9 = 34.
       cellsize = ((this.ClientSize.Width - 20 < this.ClientSize.Height - 20 - 100) ? this.ClientSize.Width - 20 : this.ClientSize.Height - 20 - 100) / 9;
+      if (cellsize < 1) cellsize = 1;
 
       //calcolo fontsize
 

@@ -171,6 +171,9 @@ namespace Sudoku.Tests
         Assert.Equal(34, f.Leggi<int>("cellsize"));
         f.ClientSize = new Size(700, 700);
         Assert.Equal(64, f.Leggi<int>("cellsize"));
+        // Too low for even a 1-pixel cell: a click must not divide by zero.
+        f.ClientSize = new Size(456, 125);
+        f.Clicca(20, 20);
       }
     }
 
