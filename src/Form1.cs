@@ -247,7 +247,7 @@ namespace Sudoku
       Rectangle rc = new Rectangle(STARTX + x * cellsize + 1, STARTY + y * cellsize + 1, cellsize - 1, cellsize - 1);
 
       //pulisco la cella
-      g.Clip = new Region(rc);
+      g.SetClip(rc);
       g.FillRectangle(sb, rc);
 
       //scrivo il numero
@@ -260,6 +260,7 @@ namespace Sudoku
 
       f.Dispose();
       sb.Dispose();
+      sf.Dispose();
       p.Dispose();
       g.Dispose();
     }
