@@ -274,9 +274,9 @@ namespace Sudoku
       }
       else
       {
-        // Only digits and space edit the grid, and not while a solve runs. A typed '0' stores 0,
-        // which is drawn as an empty cell.
-        if (!Char.IsNumber(e.KeyChar) && e.KeyChar != ' ') return;
+        // Only the digits 0-9 and space edit the grid, and not while a solve runs. A typed '0'
+        // stores 0, which is drawn as an empty cell.
+        if ((e.KeyChar < '0' || e.KeyChar > '9') && e.KeyChar != ' ') return;
         if (oThread != null && oThread.IsAlive) return;
 
         if (actx != -1 && acty != -1)
