@@ -240,7 +240,6 @@ namespace Sudoku
       String s;
 
       Graphics g = this.CreateGraphics();
-      Pen p = new Pen(Color.Black);
       Font f = new Font("Arial", fontsize);
       SolidBrush sb = new SolidBrush(this.BackColor);
       StringFormat sf = new StringFormat();
@@ -261,7 +260,6 @@ namespace Sudoku
       f.Dispose();
       sb.Dispose();
       sf.Dispose();
-      p.Dispose();
       g.Dispose();
     }
 
@@ -488,7 +486,6 @@ namespace Sudoku
       //calcolo fontsize
 
       Graphics g = this.CreateGraphics();
-      Pen p = new Pen(Color.Black);      
       fontsize = 72;
       SizeF sf;
       Font f = new Font("Arial", fontsize);
@@ -504,7 +501,6 @@ namespace Sudoku
       }
       while (sf.Height > cellsize && fontsize>4);
 
-      p.Dispose();
       f.Dispose();
       g.Dispose();
       // Refresh repaints the grid and digits at the new cell and font sizes.
